@@ -9,7 +9,6 @@ using Avalonia.Threading;
 using DominationLicenseUpdater.Infrastructure;
 using DominationLicenseUpdater.Properties;
 using MessageBox.Avalonia;
-using MessageBox.Avalonia.Enums;
 using ReactiveUI;
 
 namespace DominationLicenseUpdater.ViewModels.Guardant
@@ -78,7 +77,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
         {
             // A null clipboard text flows into ResultText and leaves Next disabled through the
             // empty check.
-            ResultText = await Avalonia.Application.Current.Clipboard.GetTextAsync();
+            ResultText = await ((IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current.ApplicationLifetime).MainWindow.Clipboard.GetTextAsync();
         }
 
         #endregion

@@ -61,7 +61,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
             _publicCode = "2LiaDQ==";
             _base64 = "<GUARDANT_PRIVATE_CODE>";
 
-            NextIsCloseApp = true;
+            IsLastStage = true;
             
             // The key update runs off the UI thread so the window stays responsive; the properties
             // it sets raise change notifications from that worker thread.

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Media;
 using DominationLicenseUpdater.Infrastructure;
 using ReactiveUI;

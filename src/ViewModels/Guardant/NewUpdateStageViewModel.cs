@@ -62,7 +62,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
         private void OnCopyToClipboardCommandExecuted()
         {
             ErrorText = "";
-            Avalonia.Application.Current?.Clipboard?.SetTextAsync(ResultText);
+            (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Clipboard?.SetTextAsync(ResultText);
         }
 
         #endregion
@@ -79,7 +79,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
             // as "dongle.json".
             dlg.InitialFileName = _keyId.HasValue ? $"{_keyId}" : "dongle";
             dlg.DefaultExtension = "json";
-            dlg.Directory = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            dlg.Directory = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) is { Length: > 0 } documents ? documents : null;
 
             var filters = new List<FileDialogFilter>();
             var filter = new FileDialogFilter();

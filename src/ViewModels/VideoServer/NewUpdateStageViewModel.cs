@@ -6,13 +6,13 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using DominationLicenseUpdater.Infrastructure;
 using DominationLicenseUpdater.Properties;
 using MessageBox.Avalonia;
-using MessageBox.Avalonia.Enums;
 using ReactiveUI;
 
 namespace DominationLicenseUpdater.ViewModels.VideoServer
@@ -102,7 +102,7 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
             // DefaultExtension.
             dlg.InitialFileName = _serverDescription.Sticker;
             dlg.DefaultExtension ="txt";
-            dlg.Directory = dir;
+            dlg.Directory = string.IsNullOrEmpty(dir) ? null : dir;
             FileDialogFilter filter = new FileDialogFilter();
             filter.Extensions.Add("txt");
             filter.Name = "Text files";
@@ -138,7 +138,7 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
                         File.WriteAllText(result, text);
                         // Only reached after a successful write, so the file manager is never
                         // asked to show a file that was not created.
-                        OpenFolder(result);
+                        _ = OpenFolder(result);
                     }
                     catch (Exception e)
                     {
@@ -153,7 +153,7 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
         /// macOS, the FileManager1 D-Bus call on Linux, else the folder is opened by shell
         /// association.
         /// </summary>
-        private async void OpenFolder(string path)
+        private async Task OpenFolder(string path)
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
@@ -231,7 +231,7 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
             {
                 // SetTextAsync is not awaited, so the catch only sees errors thrown while starting
                 // the call, not later failures of the copy.
-                Avalonia.Application.Current?.Clipboard?.SetTextAsync(text);
+                (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Clipboard?.SetTextAsync(text);
             }
             catch (Exception e)
             {

@@ -1,0 +1,26 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using DominationLicenseUpdater.ViewModels;
+using DominationLicenseUpdater.Views;
+
+namespace DominationLicenseUpdater
+{
+    public class App : Application
+    {
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            {
+                desktop.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
+            }
+
+            base.OnFrameworkInitializationCompleted();
+        }
+    }
+}

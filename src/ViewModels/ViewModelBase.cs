@@ -1,0 +1,8 @@
+using ReactiveUI;
+
+namespace DominationLicenseUpdater.ViewModels
+{
+    public class ViewModelBase : ReactiveObject
+    {
+    }
+}
