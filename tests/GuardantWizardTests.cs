@@ -1,6 +1,8 @@
 using System;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using DominationLicenseUpdater.ViewModels.Guardant;
 using GuardantShared;
 using Xunit;
@@ -95,11 +97,19 @@ namespace DominationLicenseUpdater.Tests
             ((ContinueUpdatingStageViewModel)wizard.CurrentStage).ResultText = "AQIDBA==";
             wizard.NextStageCommand.Execute().Subscribe();
             var stage = (FinishUpdatingStageViewModel)wizard.CurrentStage;
+            var changedOffTheUiThread = false;
+            stage.PropertyChanged += (_, _) => changedOffTheUiThread |= !Dispatcher.UIThread.CheckAccess();
 
             TestApp.WaitUntil(() => stage.ErrorText != "" && !stage.IsUpdating);
             Assert.Contains("не может проверить", stage.ErrorText);
             Assert.Equal("", stage.ResultText);
             Assert.True(stage.IsLastStage);
+
+            // The update runs on a worker thread, as the stage starts it; the bound values change
+            // on the UI thread only.
+            Task.Run(() => stage.UpdateAsync("AQIDBA==")).Wait();
+            Dispatcher.UIThread.RunJobs();
+            Assert.False(changedOffTheUiThread);
         }
     }
 }

@@ -91,7 +91,9 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
         {
             try
             {
-                string? dir = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                string? dir = string.IsNullOrEmpty(SettingsApp.Default.WorkingDir)
+                    ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)
+                    : SettingsApp.Default.WorkingDir;
                 var dialog = new OpenFileDialog(){AllowMultiple = false};
                 var filters = new List<FileDialogFilter>();
                 FileDialogFilter filter = new FileDialogFilter();

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
 using DominationLicenseUpdater.Infrastructure;
 using GuardantShared;
 using ReactiveUI;
@@ -53,7 +54,8 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
         private readonly string _publicCode;
         private readonly string _base64;
 
-        public override bool CanNext { get; set; }= true;
+        // Off until the key update ends, so Next cannot close the app while the key is written.
+        public override bool CanNext { get; set; }
         public override bool CanPrev { get; set; } = true;
         
         public FinishUpdatingStageViewModel(IStage prevStage, string answerText) : base(prevStage)
@@ -64,7 +66,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
             IsLastStage = true;
             
             // The key update runs off the UI thread so the window stays responsive; the properties
-            // it sets raise change notifications from that worker thread.
+            // it sets are posted back to the UI thread.
             Task.Run(
                 () =>
                 {
@@ -75,7 +77,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
 
         public void UpdateAsync(string answerText)
         {
-            IsUpdating = true;
+            Dispatcher.UIThread.Post(() => IsUpdating = true);
 
             try
             {
@@ -83,24 +85,33 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
                 var answerByte = System.Convert.FromBase64String(answerText);
                 if (GuardantUpdate.Instance.TryApplyAnswer(answerByte, _publicCode, _base64, out var lastError))
                 {
-                    ResultText = "Ключ успешно обновлен.";
-                    // After a successful write, Back is disabled so the same answer cannot be
-                    // re-entered from this flow.
-                    CanPrev = false;
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        ResultText = "Ключ успешно обновлен.";
+                        // After a successful write, Back is disabled so the same answer cannot be
+                        // re-entered from this flow.
+                        CanPrev = false;
+                        this.RaisePropertyChanged(nameof(CanPrev));
+                    });
                 }
                 else
                 {
-                    ErrorText = lastError;
+                    Dispatcher.UIThread.Post(() => ErrorText = lastError);
                 }
             }
             catch (Exception e)
             {
-                ErrorText = e.Message;
+                Dispatcher.UIThread.Post(() => ErrorText = e.Message);
             }
 
             // Cleared on every path, success or failure, because both branches and the catch fall
             // through to here.
-            IsUpdating = false;
+            Dispatcher.UIThread.Post(() =>
+            {
+                IsUpdating = false;
+                CanNext = true;
+                this.RaisePropertyChanged(nameof(CanNext));
+            });
         }
 
         public override IStage Next()

@@ -43,7 +43,8 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
 
         #endregion
 
-        public override bool CanNext { get; set; } = true;
+        // Off until the server answers, so Next cannot close the app while the licence is sent.
+        public override bool CanNext { get; set; }
         public override bool CanPrev { get; set; } = true;
 
         public FinishUpdatingStageViewModel(IStage prevStage, ConnectionInfo connectionInfo, string licenseText)
@@ -66,6 +67,8 @@ namespace DominationLicenseUpdater.ViewModels.VideoServer
             }
 
             IsUpdating = false;
+            CanNext = true;
+            this.RaisePropertyChanged(nameof(CanNext));
         }
 
         public override IStage Next()
