@@ -121,20 +121,20 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
         {
             ErrorText = "";
             // Both commands are enabled only once a non-empty request has been produced.
-            IObservable<bool> isValueResultCanExecute =
-                this.WhenAnyValue(
-                    vm => vm.ResultText,
-                    (string s) => !string.IsNullOrEmpty(s)
-                );
-
             IObservable<bool> isCopyToClipboardCanExecute =
                 this.WhenAnyValue(
                     vm => vm.ResultText,
                     (string s) => !string.IsNullOrEmpty(s)
                 );
+
+            IObservable<bool> isSaveToFileCanExecute =
+                this.WhenAnyValue(
+                    vm => vm.ResultText,
+                    (string s) => !string.IsNullOrEmpty(s)
+                );
             
-            CopyToClipboardCommand = ReactiveCommand.Create(OnCopyToClipboardCommandExecuted, isValueResultCanExecute);
-            SaveToFileCommand = ReactiveCommand.Create(OnSaveToFileCommandExecuted, isCopyToClipboardCanExecute);
+            CopyToClipboardCommand = ReactiveCommand.Create(OnCopyToClipboardCommandExecuted, isCopyToClipboardCanExecute);
+            SaveToFileCommand = ReactiveCommand.Create(OnSaveToFileCommandExecuted, isSaveToFileCanExecute);
             
             _publicCode = "2LiaDQ==";
             _base64 = "<GUARDANT_PRIVATE_CODE>";
