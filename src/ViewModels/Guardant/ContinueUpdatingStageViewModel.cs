@@ -123,8 +123,7 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
                         
                         try
                         {
-                            var result = resultDialog[0];
-                            ResultText = File.ReadAllText(result);
+                            ResultText = File.ReadAllText(resultDialog[0]);
                         }
                         catch (Exception e)
                         {

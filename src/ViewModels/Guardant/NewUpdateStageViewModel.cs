@@ -95,11 +95,9 @@ namespace DominationLicenseUpdater.ViewModels.Guardant
                 // Null means the dialog was cancelled.
                 if (result is not null)
                 {
-                    var path = result;
-
                     try
                     {
-                        File.WriteAllText(path, ResultText);
+                        File.WriteAllText(result, ResultText);
                     }
                     catch (Exception e)
                     {
