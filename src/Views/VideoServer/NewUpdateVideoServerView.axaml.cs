@@ -5,7 +5,7 @@ namespace DominationLicenseUpdater.Views.VideoServer
 {
     /// <summary>
     /// Code-behind for the licence request screen; bindings are compiled against
-    /// NewUpdateVideoServerViewModel.
+    /// NewUpdateStageViewModel.
     /// </summary>
     public class NewUpdateVideoServerView : UserControl
     {
